@@ -167,7 +167,7 @@ public sealed class MainForm : Form
                 ["title"] = title,
                 ["version"] = Brand.Version,
             };
-            await File.WriteAllTextAsync(Path.Combine(captureDir, "capture.json"),
+            File.WriteAllText(Path.Combine(captureDir, "capture.json"),
                 System.Text.Json.JsonSerializer.Serialize(result));
         }
         catch
